@@ -660,7 +660,10 @@ public partial class MainWindow : Window
             return 0m;
         }
 
-        if (decimal.TryParse(text, NumberStyles.Number, _culture, out var parsed))
+        // A dot counts as the tr-TR group separator only beside a decimal comma; alone it fails
+        // here and is read as a decimal point below.
+        var style = text.Contains(',') ? NumberStyles.Number : NumberStyles.Number & ~NumberStyles.AllowThousands;
+        if (decimal.TryParse(text, style, _culture, out var parsed))
         {
             return parsed > 0 ? parsed : 0m;
         }
@@ -849,12 +852,13 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Reads input with tr-TR rules first, where a comma is the decimal separator. A dotted form is
-    /// tried only if that fails.
+    /// Reads input with tr-TR rules first, where a comma is the decimal separator and a dot a group
+    /// separator only beside that comma. A lone dot fails there and is then read as a decimal point.
     /// </summary>
     private decimal ParseDecimal(string text, string field)
     {
-        if (decimal.TryParse(text, NumberStyles.Number, _culture, out var value))
+        var style = text.Contains(',') ? NumberStyles.Number : NumberStyles.Number & ~NumberStyles.AllowThousands;
+        if (decimal.TryParse(text, style, _culture, out var value))
         {
             return value;
         }
