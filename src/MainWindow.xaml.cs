@@ -556,7 +556,7 @@ public partial class MainWindow : Window
         SaveCurrencySettings();
     }
 
-    private void ExchangeRateTextBox_TextChanged(object sender, System.Windows.Controls.TextChangedEventArgs e)
+    private void ExchangeRateTextBox_TextChanged(object sender, TextChangedEventArgs e)
     {
         if (!_isInitialized || _isLoadingCurrencySettings)
         {
